@@ -169,7 +169,7 @@ namespace Juggernaut
         {
             // A new player is created on every call, and only the latest one is checked by
             // IsClothesSoundPlaying.
-            wplayer = (WMPLib.WindowsMediaPlayer)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("6BF52A52-394A-11D3-B153-00C04F79FAA6")));
+            wplayer = new WMPLib.WindowsMediaPlayer();
             wplayer.URL = clothesSoundFileLocation;
             wplayer.controls.play();
             if (wait)
