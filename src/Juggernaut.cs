@@ -167,9 +167,9 @@ namespace Juggernaut
         /// </summary>
         private void PlayClothesSound(bool wait = false)
         {
-            // A new player is created on every call, and only the latest one is checked by
-            // IsClothesSoundPlaying.
-            wplayer = new WMPLib.WindowsMediaPlayer();
+            // One player is created on the first call and reused, so players don't pile up.
+            if (wplayer == null)
+                wplayer = new WMPLib.WindowsMediaPlayer();
             wplayer.URL = clothesSoundFileLocation;
             wplayer.controls.play();
             if (wait)
