@@ -206,27 +206,27 @@ namespace Juggernaut
 
         private void SetComponentsToJuggernaut(string vOrMW)
         {
-            int modVariation;
-            int texVariation;
-            int faceVariation;
+            int upperBodyTexture;
+            int lowerBodyTexture;
+            int feetTexture;
             // The match ignores case; any other value, including the default, selects variation 1.
             if(String.Equals("MWtexture",vOrMW,StringComparison.OrdinalIgnoreCase))
             {
-                modVariation = 0;
-                texVariation = 0;
-                faceVariation = 0;
+                upperBodyTexture = 0;
+                lowerBodyTexture = 0;
+                feetTexture = 0;
             }
             else
             {
-                modVariation = 1;
-                texVariation = 1;
-                faceVariation = 1;
+                upperBodyTexture = 1;
+                lowerBodyTexture = 1;
+                feetTexture = 1;
             }
-            SetCharComponentVariation(Player.Character, PedComponent.UpperBody, 18, modVariation);
-            SetCharComponentVariation(Player.Character, PedComponent.LowerBody, 8, texVariation);
+            SetCharComponentVariation(Player.Character, PedComponent.UpperBody, 18, upperBodyTexture);
+            SetCharComponentVariation(Player.Character, PedComponent.LowerBody, 8, lowerBodyTexture);
             SetCharComponentVariation(Player.Character, PedComponent.Suse2, 8, 0);
             SetCharComponentVariation(Player.Character, PedComponent.Hand, 3, 0);
-            SetCharComponentVariation(Player.Character, PedComponent.Feet, 7, faceVariation);
+            SetCharComponentVariation(Player.Character, PedComponent.Feet, 7, feetTexture);
         }
 
         private void SetComponentBackToNormal()
